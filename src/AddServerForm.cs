@@ -617,7 +617,9 @@ namespace BF2AutoLoader
 
 			// The dialog's load handler runs this call on the UI thread, so the window stays
 			// blocked until the whole exchange below finishes.
-			tcpConnessione = new TcpClient("master.gamespy.com", 28900);
+			Microsoft.Win32.RegistryKey prog = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\BF2AutoLoader");
+			object masterServer = prog == null ? null : prog.GetValue("masterServer");
+			tcpConnessione = new TcpClient(masterServer != null ? masterServer.ToString() : "master.gamespy.com", 28900);
 			tcpStreamLettura = tcpConnessione.GetStream();
 			byteRisposta = new byte[tcpConnessione.ReceiveBufferSize];
 			// The first read carries the master server's greeting. After trimming, its first 15

@@ -32,6 +32,9 @@ namespace BF2AutoLoader
 		
 		public string retreiveUpdateWebAdress()
 		{
+			RegistryKey prog = Registry.CurrentUser.OpenSubKey("Software\\BF2AutoLoader");
+			if (prog != null && prog.GetValue("updateURL") != null)
+				return prog.GetValue("updateURL").ToString();
 			return latestVersionsUrl;
 		}
 		
