@@ -675,6 +675,7 @@ namespace BF2AutoLoader
 			if (checkFiltersOnAServer(aServer))
 			{
 				addAServerToListView(aServer, lv_serverList, -1);
+				this.lb_nbrServers.Text = lv_serverList.Items.Count.ToString();
 			}
 			myMutexThreadSync.ReleaseMutex();
 		}
