@@ -138,9 +138,9 @@ namespace Meebey.SmartIrc4net
 			lock (sendLock) {
 				if (writer == null)
 					return;
-				int wait = SendDelay - (int)(DateTime.Now - lastSend).TotalMilliseconds;
+				double wait = SendDelay - (DateTime.Now - lastSend).TotalMilliseconds;
 				if (wait > 0)
-					Thread.Sleep(wait);
+					Thread.Sleep((int)wait);
 				try {
 					writer.WriteLine(line);
 					writer.Flush();

@@ -257,8 +257,8 @@ namespace BF2AutoLoader.Tests
 
 		public void Dispose()
 		{
-			try {
-				Do(() => {
+			Action[] steps = {
+				() => {
 					foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToArray()) {
 						if (f == Main)
 							continue;
@@ -267,10 +267,18 @@ namespace BF2AutoLoader.Tests
 						else
 							f.Close();
 					}
-				});
-				Thread.Sleep(200);
-				Do(() => Main.Close());
-			} catch (Exception) {
+				},
+				() => Main.Close(),
+				() => Application.ExitThread()
+			};
+			// The UI thread may have ended already (its main form disposed): never wait on it for long.
+			foreach (Action step in steps) {
+				if (!thread.IsAlive)
+					break;
+				try {
+					marshal.BeginInvoke(step).AsyncWaitHandle.WaitOne(3000);
+				} catch (Exception) {
+				}
 			}
 			thread.Join(5000);
 		}
