@@ -55,6 +55,19 @@ namespace Meebey.SmartIrc4net
 		private DateTime lastSend = DateTime.MinValue;
 		private string nickname = "";
 		private bool registered;
+		// The events are raised on the thread that created the client when it has a UI context
+		// (the forms that use the client change their controls in the handlers).
+		private readonly SynchronizationContext context = SynchronizationContext.Current;
+
+		private void Raise(Delegate handler, object e)
+		{
+			if (handler == null)
+				return;
+			if (context != null)
+				context.Post(_ => handler.DynamicInvoke(this, e), null);
+			else
+				handler.DynamicInvoke(this, e);
+		}
 
 		public bool IsConnected
 		{
@@ -81,8 +94,7 @@ namespace Meebey.SmartIrc4net
 						writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false));
 						writer.NewLine = "\r\n";
 						registered = false;
-						if (OnConnected != null)
-							OnConnected(this, EventArgs.Empty);
+						Raise(OnConnected, EventArgs.Empty);
 						return;
 					} catch (SocketException) {
 					}
@@ -176,8 +188,7 @@ namespace Meebey.SmartIrc4net
 			string command = parts[0];
 
 			IrcEventArgs e = new IrcEventArgs(data);
-			if (OnRawMessage != null)
-				OnRawMessage(this, e);
+			Raise(OnRawMessage, e);
 
 			switch (command) {
 				case "PING":
@@ -185,20 +196,17 @@ namespace Meebey.SmartIrc4net
 					break;
 				case "001":
 					registered = true;
-					if (OnRegistered != null)
-						OnRegistered(this, EventArgs.Empty);
+					Raise(OnRegistered, EventArgs.Empty);
 					break;
 				case "401":
-					if (OnNoSuchNick != null)
-						OnNoSuchNick(this, e);
+					Raise(OnNoSuchNick, e);
 					break;
 				case "433":
-					if (OnNickNameAlreadyInUse != null)
-						OnNickNameAlreadyInUse(this, e);
+					Raise(OnNickNameAlreadyInUse, e);
 					break;
 				case "PRIVMSG":
-					if (parts.Length > 1 && String.Compare(parts[1], nickname, StringComparison.OrdinalIgnoreCase) == 0 && OnQueryMessage != null)
-						OnQueryMessage(this, e);
+					if (parts.Length > 1 && String.Compare(parts[1], nickname, StringComparison.OrdinalIgnoreCase) == 0)
+						Raise(OnQueryMessage, e);
 					break;
 			}
 		}

@@ -25,7 +25,9 @@ namespace BF2AutoLoader.Tests
 				return null;
 			} catch (SocketException) {
 			}
-			Process server = Process.Start(new ProcessStartInfo("/usr/sbin/ngircd", "-n") { UseShellExecute = false, RedirectStandardOutput = true });
+			Process server = Process.Start(new ProcessStartInfo("/usr/sbin/ngircd", "-n") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			server.BeginOutputReadLine();
+			server.BeginErrorReadLine();
 			for (int i = 0; i < 50; i++) {
 				try {
 					new TcpClient("127.0.0.1", 6667).Close();

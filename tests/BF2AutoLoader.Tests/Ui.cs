@@ -141,35 +141,46 @@ namespace BF2AutoLoader.Tests
 	}
 
 	/// <summary>
-	/// Runs a form on its own UI thread, the way Application.Run does, and lets the test act on it
-	/// as a user would: click, read, answer dialogs.
+	/// Shows a form on the one UI thread of the test run (WinForms under Mono wants a single UI
+	/// thread) and lets the test act on it as a user would: click, read, answer dialogs.
 	/// </summary>
 	public class App : IDisposable
 	{
 		public Form Main;
-		private Control marshal;
-		private readonly Thread thread;
+		private static Control marshal;
 
 		public App(Func<Form> create)
 		{
-			ManualResetEvent ready = new ManualResetEvent(false);
+			lock (typeof(App)) {
+				if (marshal == null) {
+					ManualResetEvent ready = new ManualResetEvent(false);
+					Thread thread = new Thread(() => {
+						marshal = new Control();
+						marshal.CreateControl();
+						ready.Set();
+						Application.Run();
+					});
+					thread.SetApartmentState(ApartmentState.STA);
+					thread.IsBackground = true;
+					thread.Start();
+					ready.WaitOne();
+				}
+			}
 			Exception failure = null;
-			thread = new Thread(() => {
-				marshal = new Control();
-				marshal.CreateControl();
+			bool created = false;
+			// Posted, not waited on: showing a form may open a modal dialog the test answers.
+			Post(() => {
 				try {
 					Main = create();
 				} catch (Exception e) {
 					failure = e;
 				}
-				ready.Set();
+				created = true;
 				if (Main != null)
-					Application.Run(Main);
+					Main.Show();
 			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.IsBackground = true;
-			thread.Start();
-			ready.WaitOne();
+			for (int waited = 0; !created && waited < 30000; waited += 10)
+				Thread.Sleep(10);
 			if (failure != null)
 				throw failure;
 		}
@@ -182,12 +193,20 @@ namespace BF2AutoLoader.Tests
 
 		public T Do<T>(Func<T> f)
 		{
-			return (T)marshal.Invoke(f);
+			if (!marshal.InvokeRequired)
+				return f();
+			IAsyncResult done = marshal.BeginInvoke(f);
+			for (int waited = 0; !done.IsCompleted; waited += 10) {
+				if (waited > 30000)
+					throw new TimeoutException("The UI thread did not answer within 30 s");
+				Thread.Sleep(10);
+			}
+			return (T)marshal.EndInvoke(done);
 		}
 
 		public void Do(Action a)
 		{
-			marshal.Invoke(a);
+			Do(() => { a(); return true; });
 		}
 
 		/// <summary>For an action that opens a modal dialog: does not wait for it to end.</summary>
@@ -268,19 +287,16 @@ namespace BF2AutoLoader.Tests
 							f.Close();
 					}
 				},
-				() => Main.Close(),
-				() => Application.ExitThread()
+				() => Main.Close()
 			};
-			// The UI thread may have ended already (its main form disposed): never wait on it for long.
 			foreach (Action step in steps) {
-				if (!thread.IsAlive)
-					break;
 				try {
-					marshal.BeginInvoke(step).AsyncWaitHandle.WaitOne(3000);
+					IAsyncResult done = marshal.BeginInvoke(step);
+					for (int waited = 0; !done.IsCompleted && waited < 3000; waited += 10)
+						Thread.Sleep(10);
 				} catch (Exception) {
 				}
 			}
-			thread.Join(5000);
 		}
 	}
 }
