@@ -15,9 +15,15 @@ namespace BF2AutoLoader.Tests
 				&& app.Get<Button>("bt_refreshServer").Enabled && app.Get<Button>("bt_deleteServer").Enabled);
 		}
 
-		private static void Type(App app, Form form, string field, string text)
+		/// <summary>Fills the login dialog shown at start and presses OK.</summary>
+		private static void SubmitLogin(App app, string username, string password)
 		{
-			app.Do(() => { App.Field<TextBox>(form, field).Text = text; });
+			LoginForm login = app.WaitFor<LoginForm>();
+			app.Do(() => {
+				App.Field<TextBox>(login, "tb_username").Text = username;
+				App.Field<TextBox>(login, "tb_password").Text = password;
+			});
+			app.Post(() => App.Field<Button>(login, "bt_ok").PerformClick());
 		}
 
 		[Fact]
@@ -35,10 +41,7 @@ namespace BF2AutoLoader.Tests
 			// Unknown username: the dialog, then "sign in?" Yes signs in and logs in.
 			Stand.Reset();
 			using (App app = App.MainWindow()) {
-				LoginForm login = app.WaitFor<LoginForm>();
-				Type(app, login, "tb_username", "newcomer");
-				Type(app, login, "tb_password", "pw");
-				app.Post(() => App.Field<Button>(login, "bt_ok").PerformClick());
+				SubmitLogin(app, "newcomer", "pw");
 				Assert.Contains("Username not found", app.Answer(DialogResult.Yes));
 				Assert.Contains("You dont have any server", app.Answer(DialogResult.OK));
 				app.Until(() => LoggedIn(app), "the new user's login");
@@ -48,10 +51,7 @@ namespace BF2AutoLoader.Tests
 			// Wrong password: the message, and not logged in.
 			Stand.Reset();
 			using (App app = App.MainWindow()) {
-				LoginForm login = app.WaitFor<LoginForm>();
-				Type(app, login, "tb_username", "newcomer");
-				Type(app, login, "tb_password", "wrong");
-				app.Post(() => App.Field<Button>(login, "bt_ok").PerformClick());
+				SubmitLogin(app, "newcomer", "wrong");
 				Assert.Contains("Password incorrect", app.Answer(DialogResult.OK));
 				app.Until(() => app.Get<Label>("lb_logged").Text == "Not logged in", "the failed login");
 				Assert.False(app.Do(() => app.Get<Button>("bt_addServer").Enabled || app.Get<Button>("bt_refreshServer").Enabled || app.Get<Button>("bt_deleteServer").Enabled));
@@ -98,14 +98,6 @@ namespace BF2AutoLoader.Tests
 		private static void Click(App app, string button)
 		{
 			app.Post(() => app.Get<Button>(button).PerformClick());
-		}
-
-		private static void Configure(string bf2Path, bool disableIntro, string arguments)
-		{
-			Stand.Set("bf2Path", bf2Path);
-			Stand.Set("disableIntro", disableIntro.ToString());
-			Stand.Set("closeProgWhenStart", false.ToString());
-			Stand.Set("additionalArguments", arguments);
 		}
 
 		[Fact]
@@ -249,7 +241,7 @@ namespace BF2AutoLoader.Tests
 		{
 			Stand.Reset();
 			string bf2 = Stand.GameFolder();
-			Configure(bf2, false, "");
+			Stand.Configure(bf2, false, "");
 			using (App app = Favourites(Stand.Server(0))) {
 				app.Until(() => Cell(app, 0, 3) == "16/16", "the answer");
 				ClickRow(app, 0);
@@ -282,11 +274,9 @@ namespace BF2AutoLoader.Tests
 				Assert.Null(reply);
 			}
 
-			Assert.Null(CSocket.requestServerInfos("not an address", GameServers_FirstPort, "\\status\\"));
+			Assert.Null(CSocket.requestServerInfos("not an address", StandIns.GameServers.FirstPort, "\\status\\"));
 			using (System.Net.Sockets.UdpClient silent = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 29960)))
 				Assert.Null(CSocket.requestServerInfos("127.0.0.1", 29960, "\\status\\"));
 		}
-
-		private const int GameServers_FirstPort = StandIns.GameServers.FirstPort;
 	}
 }

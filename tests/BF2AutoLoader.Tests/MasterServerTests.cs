@@ -52,10 +52,7 @@ namespace BF2AutoLoader.Tests
 		{
 			string bf2 = Stand.GameFolder();
 			Stand.Reset();
-			Stand.Set("bf2Path", bf2);
-			Stand.Set("disableIntro", "False");
-			Stand.Set("closeProgWhenStart", "False");
-			Stand.Set("additionalArguments", "");
+			Stand.Configure(bf2, false, "");
 			AddServerForm dialog;
 			using (App app = Dialog(out dialog)) {
 				string[] full = app.Do(() => Rows(dialog, "lv_serverList").First(r => r[3].StartsWith("Full")));

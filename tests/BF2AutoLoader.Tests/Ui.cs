@@ -82,6 +82,15 @@ namespace BF2AutoLoader.Tests
 			prog.Close();
 		}
 
+		/// <summary>The values Configuration stores, as CGame.LaunchGame reads them.</summary>
+		public static void Configure(string bf2Path, bool disableIntro, string arguments)
+		{
+			Set("bf2Path", bf2Path);
+			Set("disableIntro", disableIntro.ToString());
+			Set("closeProgWhenStart", false.ToString());
+			Set("additionalArguments", arguments);
+		}
+
 		public static string Get(string name)
 		{
 			RegistryKey prog = Registry.CurrentUser.OpenSubKey("Software\\BF2AutoLoader");
