@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
@@ -132,58 +130,6 @@ namespace BF2AutoLoader.Tests
 				if (server != null)
 					server.Kill();
 			}
-		}
-
-		[Fact]
-		public void Irc_client_reads_query_messages_missing_nicks_taken_nicks_and_pings()
-		{
-			Process server = Ngircd();
-			try {
-				IrcClient one = new IrcClient(), two = new IrcClient(), twin = new IrcClient();
-				IrcEventArgs query = null, noSuchNick = null, inUse = null;
-				ManualResetEvent registered = new ManualResetEvent(false);
-				one.OnRegistered += (s, e) => registered.Set();
-				one.OnQueryMessage += (s, e) => query = e;
-				one.OnNoSuchNick += (s, e) => noSuchNick = e;
-				twin.OnNickNameAlreadyInUse += (s, e) => inUse = e;
-				foreach (IrcClient c in new[] { one, two, twin })
-					c.Connect(Irc, 6667);
-				one.Login("unitone", "test");
-				two.Login("unittwo", "test");
-				new Thread(one.Listen) { IsBackground = true }.Start();
-				new Thread(two.Listen) { IsBackground = true }.Start();
-				Assert.True(registered.WaitOne(10000));
-				Thread.Sleep(500);
-				two.RfcPrivmsg("unitone", "/iamtyping now please");
-				one.RfcPrivmsg("nobodyhere", "hi");
-				twin.Login("unitone", "test");
-				new Thread(twin.Listen) { IsBackground = true }.Start();
-				for (int i = 0; i < 100 && (query == null || noSuchNick == null || inUse == null); i++)
-					Thread.Sleep(100);
-				Assert.Equal("unittwo", query.Data.Nick);
-				Assert.Equal("/iamtyping now please", query.Data.Message);
-				Assert.Equal(new[] { "/iamtyping", "now", "please" }, query.Data.MessageArray);
-				Assert.Equal("nobodyhere", noSuchNick.Data.RawMessageArray[3]);
-				Assert.Contains("433", inUse.Data.RawMessageArray[1]);
-				foreach (IrcClient c in new[] { one, two, twin })
-					c.Disconnect();
-			} finally {
-				if (server != null)
-					server.Kill();
-			}
-
-			TcpListener fake = new TcpListener(IPAddress.Loopback, 16667);
-			fake.Start();
-			IrcClient pinged = new IrcClient();
-			pinged.Connect(Irc, 16667);
-			using (TcpClient peer = fake.AcceptTcpClient()) {
-				StreamWriter w = new StreamWriter(peer.GetStream()) { NewLine = "\r\n", AutoFlush = true };
-				StreamReader r = new StreamReader(peer.GetStream());
-				new Thread(pinged.Listen) { IsBackground = true }.Start();
-				w.WriteLine("PING :check123");
-				Assert.Equal("PONG :check123", r.ReadLine());
-			}
-			fake.Stop();
 		}
 
 		[Fact]

@@ -57,7 +57,34 @@ namespace BF2AutoLoader.Tests
 				Assert.False(app.Do(() => app.Get<Button>("bt_addServer").Enabled || app.Get<Button>("bt_refreshServer").Enabled || app.Get<Button>("bt_deleteServer").Enabled));
 			}
 		}
-	
+
+		[Fact]
+		public void Update_at_the_current_version_says_so_and_about_shows_the_version()
+		{
+			Stand.Reset();
+			StandIns.WebService current = new StandIns.WebService("1.0.0");
+			current.Start(18184);
+			Stand.Set("serverURL", "http://127.0.0.1:18184/");
+			// Nothing to fetch from: a wrong update check shows the download window, not a new program.
+			Stand.Set("updateURL", "http://127.0.0.1:1/maj.zip");
+			try {
+				using (App app = App.MainWindow()) {
+					LoginForm login = app.WaitFor<LoginForm>();
+					app.Do(() => App.Field<Button>(login, "bt_cancel").PerformClick());
+					app.Until(() => app.Get<Label>("lb_logged").Text == "Not logged in", "the main window");
+
+					app.Post(() => app.Get<MenuItem>("menuItem_update").PerformClick());
+					Assert.Equal("You have the latest version of BF2AutoLoader.", app.Answer(DialogResult.OK));
+					Assert.Empty(app.OpenForms().OfType<WebDownloadForm>());
+
+					app.Post(() => app.Get<MenuItem>("menuItem_about").PerformClick());
+					Assert.EndsWith(Environment.NewLine + "Version 1.0.0", app.Answer(DialogResult.OK));
+				}
+			} finally {
+				current.Stop();
+			}
+		}
+
 		/// <summary>A main window logged in at start (remembered) whose favourites are these servers.</summary>
 		private static App Favourites(params string[] servers)
 		{
