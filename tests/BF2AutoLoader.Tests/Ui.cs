@@ -157,6 +157,8 @@ namespace BF2AutoLoader.Tests
 	{
 		public Form Main;
 		private static Control marshal;
+		/// <summary>What the UI thread threw since the last check; without a handler Mono ends Application.Run.</summary>
+		private static Exception uiFailure;
 
 		public App(Func<Form> create)
 		{
@@ -164,6 +166,7 @@ namespace BF2AutoLoader.Tests
 				if (marshal == null) {
 					ManualResetEvent ready = new ManualResetEvent(false);
 					Thread thread = new Thread(() => {
+						Application.ThreadException += (s, e) => uiFailure = e.Exception;
 						marshal = new Control();
 						marshal.CreateControl();
 						ready.Set();
@@ -175,6 +178,7 @@ namespace BF2AutoLoader.Tests
 					ready.WaitOne();
 				}
 			}
+			uiFailure = null;
 			Exception failure = null;
 			bool created = false;
 			// Posted, not waited on: showing a form may open a modal dialog the test answers.
@@ -210,7 +214,11 @@ namespace BF2AutoLoader.Tests
 					throw new TimeoutException("The UI thread did not answer within 30 s");
 				Thread.Sleep(10);
 			}
-			return (T)marshal.EndInvoke(done);
+			T result = (T)marshal.EndInvoke(done);
+			Exception thrown = Interlocked.Exchange(ref uiFailure, null);
+			if (thrown != null)
+				throw new InvalidOperationException("The UI thread threw", thrown);
+			return result;
 		}
 
 		public void Do(Action a)
