@@ -107,6 +107,10 @@ namespace BF2AutoLoader
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			// Mono records the thread that owns a form only if its handle exists before Load.
+			// Otherwise the workers that RetrieveServers starts in Load run their Invoke calls
+			// themselves, changing the list at the same time as the UI thread.
+			this.CreateHandle();
 		}
 
 		/// <summary>
