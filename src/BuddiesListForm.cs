@@ -42,6 +42,7 @@ namespace BF2AutoLoader
 		private int ircPort			= 0;
 		private string url			= "";
 		private System.Threading.Thread ircThread;
+		private SynchronizationContext uiContext;
 		private bool formClosing	= false;
 		private ArrayList chatWindows;
 		private System.Collections.Queue msgQueue;
@@ -90,6 +91,7 @@ namespace BF2AutoLoader
 			RefreshBuddiesList();
 
 			// connect to irc
+			uiContext = SynchronizationContext.Current;
 			ircThread = new Thread(new ThreadStart(ircThreadProcess));
 			ircThread.Start();
 		}
@@ -258,23 +260,29 @@ namespace BF2AutoLoader
 			// Listen blocks until the connection drops. The loop ends only when the form is
 			// closing or a connection is held.
 			while (!formClosing && !irc.IsConnected) {
-				tb_ircLog.Text += "Connecting to chat service..." + Environment.NewLine;
+				WriteLog("Connecting to chat service...");
 				irc.Connect(serverlist, ircPort);
 				if (irc.IsConnected) {
 					irc.Login(ircNickName,"BF2AutoLoader user");
 					// Returns only after a disconnect.
 					irc.Listen();
 					if (!formClosing) {
-						tb_ircLog.Text += "Disconnected." + Environment.NewLine;
+						WriteLog("Disconnected.");
 						// Counts 60, 50, ... 10: six notices 10 s apart, a 60 s wait before the
 						// outer loop reconnects.
 						for (int retrying = 60; retrying > 0; retrying-=10) {
-							tb_ircLog.Text += "Retrying in " + retrying + "s..." + Environment.NewLine;
+							WriteLog("Retrying in " + retrying + "s...");
 							System.Threading.Thread.Sleep(10000);
 						}
 					}
 				}
 			}
+		}
+
+		// The IRC thread hands its log lines to the UI thread, which owns the text box.
+		private void WriteLog(string line)
+		{
+			uiContext.Post(delegate { tb_ircLog.Text += line + Environment.NewLine; }, null);
 		}
 
 		private void RefreshBuddiesList()

@@ -142,6 +142,8 @@ namespace BF2AutoLoader.Tests
 				BuddiesListForm a = null;
 				using (App app = new App(() => a = new BuddiesListForm(alice, Irc, 6667, Stand.Url))) {
 					app.Until(() => App.Field<IrcClient>(a, "irc").IsRegistered, "the registration");
+					string[] log = { "Connecting to chat service...", "Connected, logging in...", "Logged in.", "" };
+					app.Until(() => App.Field<TextBox>(a, "tb_ircLog").Text == String.Join(Environment.NewLine, log), "the chat log");
 					IrcClient stranger = new IrcClient(), other = new IrcClient();
 					stranger.Connect(Irc, 6667);
 					other.Connect(Irc, 6667);
