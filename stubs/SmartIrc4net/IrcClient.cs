@@ -17,7 +17,6 @@ namespace Meebey.SmartIrc4net
 		public string Message;
 		public string[] MessageArray;
 		public string[] RawMessageArray;
-		public string RawMessage;
 	}
 
 	public class IrcEventArgs : EventArgs
@@ -166,7 +165,6 @@ namespace Meebey.SmartIrc4net
 		private void HandleLine(string line)
 		{
 			IrcMessageData data = new IrcMessageData();
-			data.RawMessage = line;
 			data.RawMessageArray = line.Split(' ');
 			string prefix = "";
 			string rest = line;
