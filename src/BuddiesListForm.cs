@@ -35,7 +35,7 @@ namespace BF2AutoLoader
 
 		private const int SLEEP_TO_NOT_FLOOD = 1000;
 
-		private IrcClient irc = new IrcClient();
+		private IrcClient irc;
 		private int userID			= 0;
 		private string ircNickName	= "";
 		private string[] serverlist;
@@ -75,6 +75,9 @@ namespace BF2AutoLoader
 			checkOnline		= new System.Threading.Mutex();
 
 			// init irc 
+			// Created after the Form constructor, so the client takes this thread's UI context and
+			// raises its events on it.
+			irc							= new IrcClient();
 			irc.SendDelay				= 10;
 			irc.AutoRetry				= true;
 			irc.ActiveChannelSyncing	= true;

@@ -139,28 +139,46 @@ namespace BF2AutoLoader.Tests
 			try {
 				Stand.Reset();
 				int alice = Stand.User("solo" + Guid.NewGuid().ToString("N").Substring(0, 6), "pw");
-				BuddiesListForm a = null;
-				using (App app = new App(() => a = new BuddiesListForm(alice, Irc, 6667, Stand.Url))) {
-					app.Until(() => App.Field<IrcClient>(a, "irc").IsRegistered, "the registration");
-					string[] log = { "Connecting to chat service...", "Connected, logging in...", "Logged in.", "" };
-					app.Until(() => App.Field<TextBox>(a, "tb_ircLog").Text == String.Join(Environment.NewLine, log), "the chat log");
-					IrcClient stranger = new IrcClient(), other = new IrcClient();
-					stranger.Connect(Irc, 6667);
-					other.Connect(Irc, 6667);
-					stranger.Login("al0009999", "x");
-					other.Login("randomnick", "x");
-					Thread.Sleep(1500);
-					other.RfcPrivmsg("al" + alice.ToString("0000000"), "spam from elsewhere");
-					stranger.RfcPrivmsg("al" + alice.ToString("0000000"), "hi there");
-					app.Until(() => Chats(a).Length == 1, "the stranger's chat window", 10000);
-					Thread.Sleep(1500);
-					ChatForm chat = app.Do(() => Chats(a).Single());
-					Assert.Equal("Chat with AL# 9999 - ONLINE", app.Do(() => chat.Text));
-					Assert.Contains("hi there", app.Do(() => ChatText(chat)));
-					stranger.Disconnect();
-					other.Disconnect();
-					app.Do(() => a.Dispose());
-				}
+				// Under Mono every UI context posts to the first UI thread of its application domain;
+				// in a domain of its own the form's thread is that first one, as in a caller's Main.
+				AppDomain caller = AppDomain.CreateDomain("caller", null, AppDomain.CurrentDomain.SetupInformation);
+				caller.SetData("alice", alice);
+				caller.DoCallBack(() => {
+					int solo = (int)AppDomain.CurrentDomain.GetData("alice");
+					BuddiesListForm a = null;
+					bool writtenElsewhere = false;
+					// Started as the README's example starts it, on a thread with no form yet.
+					using (App app = new App(() => {
+						a = new BuddiesListForm(solo, Irc, 6667, Stand.Url);
+						Thread creator = Thread.CurrentThread;
+						App.Field<TextBox>(a, "tb_ircLog").TextChanged += (s, e) => writtenElsewhere |= Thread.CurrentThread != creator;
+						return a;
+					}, true)) {
+						app.Until(() => App.Field<IrcClient>(a, "irc").IsRegistered, "the registration");
+						string[] log = { "Connecting to chat service...", "Connected, logging in...", "Logged in.", "" };
+						app.Until(() => App.Field<TextBox>(a, "tb_ircLog").Text == String.Join(Environment.NewLine, log), "the chat log");
+						Assert.False(writtenElsewhere, "The chat log was written from another thread than the form's");
+						IrcClient stranger = new IrcClient(), other = new IrcClient();
+						stranger.Connect(Irc, 6667);
+						other.Connect(Irc, 6667);
+						stranger.Login("al0009999", "x");
+						other.Login("randomnick", "x");
+						Thread.Sleep(1500);
+						other.RfcPrivmsg("al" + solo.ToString("0000000"), "spam from elsewhere");
+						stranger.RfcPrivmsg("al" + solo.ToString("0000000"), "hi there");
+						app.Until(() => Chats(a).Length == 1, "the stranger's chat window", 10000);
+						Thread.Sleep(1500);
+						ChatForm chat = app.Do(() => Chats(a).Single());
+						Assert.Equal("Chat with AL# 9999 - ONLINE", app.Do(() => chat.Text));
+						Assert.Contains("hi there", app.Do(() => ChatText(chat)));
+						stranger.Disconnect();
+						other.Disconnect();
+						app.Do(() => {
+							chat.Close();
+							a.Dispose();
+						});
+					}
+				});
 			} finally {
 				if (server != null)
 					server.Kill();

@@ -159,11 +159,19 @@ namespace BF2AutoLoader.Tests
 		private static Control marshal;
 		/// <summary>What the UI thread threw since the last check; without a handler Mono ends Application.Run.</summary>
 		private static Exception uiFailure;
+		/// <summary>Set when Main runs on a thread of its own; Do and Post then act on that thread.</summary>
+		private readonly bool ownThread;
 
-		public App(Func<Form> create)
+		/// <param name="ownThread">
+		/// Runs the form as a caller's Main does: Application.Run on a new thread with no form yet.
+		/// Under Mono every UI context posts to the first UI thread of the application domain, so
+		/// call it in a domain where no other App has started.
+		/// </param>
+		public App(Func<Form> create, bool ownThread = false)
 		{
+			this.ownThread = ownThread;
 			lock (typeof(App)) {
-				if (marshal == null) {
+				if (marshal == null && !ownThread) {
 					ManualResetEvent ready = new ManualResetEvent(false);
 					Thread thread = new Thread(() => {
 						Application.ThreadException += (s, e) => uiFailure = e.Exception;
@@ -181,17 +189,35 @@ namespace BF2AutoLoader.Tests
 			uiFailure = null;
 			Exception failure = null;
 			bool created = false;
-			// Posted, not waited on: showing a form may open a modal dialog the test answers.
-			Post(() => {
-				try {
-					Main = create();
-				} catch (Exception e) {
-					failure = e;
-				}
-				created = true;
-				if (Main != null)
-					Main.Show();
-			});
+			if (ownThread) {
+				Thread thread = new Thread(() => {
+					Application.ThreadException += (s, e) => uiFailure = e.Exception;
+					try {
+						Main = create();
+					} catch (Exception e) {
+						failure = e;
+						created = true;
+						return;
+					}
+					Main.HandleCreated += (s, e) => created = true;
+					Application.Run(Main);
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.IsBackground = true;
+				thread.Start();
+			} else {
+				// Posted, not waited on: showing a form may open a modal dialog the test answers.
+				Post(() => {
+					try {
+						Main = create();
+					} catch (Exception e) {
+						failure = e;
+					}
+					created = true;
+					if (Main != null)
+						Main.Show();
+				});
+			}
 			for (int waited = 0; !created && waited < 30000; waited += 10)
 				Thread.Sleep(10);
 			if (failure != null)
@@ -204,17 +230,19 @@ namespace BF2AutoLoader.Tests
 			return new App(() => new MainForm());
 		}
 
+		private Control Target { get { return ownThread ? Main : marshal; } }
+
 		public T Do<T>(Func<T> f)
 		{
-			if (!marshal.InvokeRequired)
+			if (!Target.InvokeRequired)
 				return f();
-			IAsyncResult done = marshal.BeginInvoke(f);
+			IAsyncResult done = Target.BeginInvoke(f);
 			for (int waited = 0; !done.IsCompleted; waited += 10) {
 				if (waited > 30000)
 					throw new TimeoutException("The UI thread did not answer within 30 s");
 				Thread.Sleep(10);
 			}
-			T result = (T)marshal.EndInvoke(done);
+			T result = (T)Target.EndInvoke(done);
 			Exception thrown = Interlocked.Exchange(ref uiFailure, null);
 			if (thrown != null)
 				throw new InvalidOperationException("The UI thread threw", thrown);
@@ -229,7 +257,7 @@ namespace BF2AutoLoader.Tests
 		/// <summary>For an action that opens a modal dialog: does not wait for it to end.</summary>
 		public void Post(Action a)
 		{
-			marshal.BeginInvoke(a);
+			Target.BeginInvoke(a);
 		}
 
 		public T Get<T>(string field)
@@ -308,7 +336,7 @@ namespace BF2AutoLoader.Tests
 			};
 			foreach (Action step in steps) {
 				try {
-					IAsyncResult done = marshal.BeginInvoke(step);
+					IAsyncResult done = Target.BeginInvoke(step);
 					for (int waited = 0; !done.IsCompleted && waited < 3000; waited += 10)
 						Thread.Sleep(10);
 				} catch (Exception) {
