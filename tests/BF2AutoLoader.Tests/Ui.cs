@@ -173,16 +173,12 @@ namespace BF2AutoLoader.Tests
 			lock (typeof(App)) {
 				if (marshal == null && !ownThread) {
 					ManualResetEvent ready = new ManualResetEvent(false);
-					Thread thread = new Thread(() => {
-						Application.ThreadException += (s, e) => uiFailure = e.Exception;
+					StartUiThread(() => {
 						marshal = new Control();
 						marshal.CreateControl();
 						ready.Set();
 						Application.Run();
 					});
-					thread.SetApartmentState(ApartmentState.STA);
-					thread.IsBackground = true;
-					thread.Start();
 					ready.WaitOne();
 				}
 			}
@@ -190,8 +186,7 @@ namespace BF2AutoLoader.Tests
 			Exception failure = null;
 			bool created = false;
 			if (ownThread) {
-				Thread thread = new Thread(() => {
-					Application.ThreadException += (s, e) => uiFailure = e.Exception;
+				StartUiThread(() => {
 					try {
 						Main = create();
 					} catch (Exception e) {
@@ -202,9 +197,6 @@ namespace BF2AutoLoader.Tests
 					Main.HandleCreated += (s, e) => created = true;
 					Application.Run(Main);
 				});
-				thread.SetApartmentState(ApartmentState.STA);
-				thread.IsBackground = true;
-				thread.Start();
 			} else {
 				// Posted, not waited on: showing a form may open a modal dialog the test answers.
 				Post(() => {
@@ -222,6 +214,18 @@ namespace BF2AutoLoader.Tests
 				Thread.Sleep(10);
 			if (failure != null)
 				throw failure;
+		}
+
+		/// <summary>Runs <paramref name="body"/> on a new STA thread whose UI failures Do reports.</summary>
+		private static void StartUiThread(ThreadStart body)
+		{
+			Thread thread = new Thread(() => {
+				Application.ThreadException += (s, e) => uiFailure = e.Exception;
+				body();
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.IsBackground = true;
+			thread.Start();
 		}
 
 		/// <summary>MainForm started as MainForm.Main starts it.</summary>
