@@ -33,8 +33,11 @@ namespace BF2AutoLoader
 		public string retreiveUpdateWebAdress()
 		{
 			RegistryKey prog = Registry.CurrentUser.OpenSubKey("Software\\BF2AutoLoader");
-			if (prog != null && prog.GetValue("updateURL") != null)
-				return prog.GetValue("updateURL").ToString();
+			object updateURL = prog == null ? null : prog.GetValue("updateURL");
+			if (prog != null)
+				prog.Close();
+			if (updateURL != null)
+				return updateURL.ToString();
 			return latestVersionsUrl;
 		}
 		
@@ -72,7 +75,7 @@ namespace BF2AutoLoader
 		private bool extractUpdate()
 		{
 			FileStream zipFile;
-			FileStream outputFile;
+			FileStream outputFile = null;
 			
 			try {
 				zipFile = File.OpenRead(this.updateDirectory + "\\maj.zip");
@@ -80,7 +83,7 @@ namespace BF2AutoLoader
 				return false;
 			}
 			
-			ICSharpCode.SharpZipLib.Zip.ZipInputStream zipReader;
+			ICSharpCode.SharpZipLib.Zip.ZipInputStream zipReader = null;
 			try {
 				zipReader = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zipFile); 
 				ICSharpCode.SharpZipLib.Zip.ZipEntry fileEntry;
@@ -105,6 +108,11 @@ namespace BF2AutoLoader
 					outputFile.Close();
 				}
 			} catch {
+				if (outputFile != null)
+					outputFile.Close();
+				if (zipReader != null)
+					zipReader.Close();
+				zipFile.Close();
 				return false;
 			}
 			zipReader.Close();
@@ -128,7 +136,9 @@ namespace BF2AutoLoader
 				RegistryKey prog = Registry.CurrentUser.OpenSubKey("Software\\BF2AutoLoader");
 				CWebWrapper req = new CWebWrapper();
 				ArrayList args = new ArrayList();
-				ArrayList reply = req.Request(prog.GetValue("serverURL").ToString(), "retreiveLastVersion", null);
+				string serverURL = prog.GetValue("serverURL").ToString();
+				prog.Close();
+				ArrayList reply = req.Request(serverURL, "retreiveLastVersion", null);
                 if (reply != null)
                     return reply[0].ToString().Trim();
                 else

@@ -152,10 +152,15 @@ namespace BF2AutoLoader
 
 		private void DownloadProgressCallback( int bytesSoFar, int totalBytes )
 		{
+			// Raised on the download thread; the controls are changed on the form's own thread.
+			if (this.InvokeRequired) {
+				this.BeginInvoke(new DownloadProgressHandler(DownloadProgressCallback), new object[] { bytesSoFar, totalBytes });
+				return;
+			}
 			progressBar.Minimum = 0;
 			progressBar.Maximum = totalBytes;
 			progressBar.Value = bytesSoFar;
-			lb_pourcent.Text = (bytesSoFar * 100 / totalBytes) + "%";
+			lb_pourcent.Text = ((long)bytesSoFar * 100 / totalBytes) + "%";
 		}
 
 		private void DownloadCompleteCallback( byte[] dataDownloaded )

@@ -59,7 +59,7 @@ namespace BF2AutoLoader.Tests
 		}
 
 		[Fact]
-		public void Update_at_the_current_version_says_so_and_about_shows_the_version()
+		public void Update_at_the_current_version_says_so_about_shows_the_version_and_a_download_shows_its_progress()
 		{
 			Stand.Reset();
 			StandIns.WebService current = new StandIns.WebService("1.0.0");
@@ -79,6 +79,21 @@ namespace BF2AutoLoader.Tests
 
 					app.Post(() => app.Get<MenuItem>("menuItem_about").PerformClick());
 					Assert.EndsWith(Environment.NewLine + "Version 1.0.0", app.Answer(DialogResult.OK));
+
+					// An older program downloads; the service's plain answer holds no package, so nothing starts.
+					Stand.Set("updateURL", "http://127.0.0.1:18184/");
+					WebDownloadForm download = null;
+					bool shownElsewhere = false;
+					app.Do(() => {
+						CUpdater older = new CUpdater("0.9.0");
+						older.UpdateDirectory = Stand.NewFolder();
+						download = new WebDownloadForm(older, (MainForm)app.Main);
+						Thread ui = Thread.CurrentThread;
+						App.Field<Label>(download, "lb_pourcent").TextChanged += (s, e) => shownElsewhere |= Thread.CurrentThread != ui;
+						download.StartDownload();
+					});
+					app.Until(() => App.Field<Label>(download, "lb_pourcent").Text == "100%", "the download's progress");
+					Assert.False(shownElsewhere, "The progress was shown from another thread than the window's");
 				}
 			} finally {
 				current.Stop();
