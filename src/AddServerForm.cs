@@ -641,7 +641,14 @@ namespace BF2AutoLoader
 			tcpStreamLettura.Write(byteComando, 0, byteComando.Length);
 			
 			byteRisposta = new byte[1000000];
-			tcpStreamLettura.Read(byteRisposta, 0, byteRisposta.Length);
+			// A long list comes in several segments: reading goes on until the list's \final\ or
+			// the end of the connection.
+			int letti = 0, lettiOra;
+			while ((lettiOra = tcpStreamLettura.Read(byteRisposta, letti, byteRisposta.Length - letti)) > 0) {
+				letti += lettiOra;
+				if (letti >= 7 && Encoding.ASCII.GetString(byteRisposta, letti - 7, 7) == "\\final\\")
+					break;
+			}
 			risposta = Encoding.ASCII.GetString(byteRisposta);
 			string[] addresses = risposta.Split('\\');
 			foreach (string s in addresses)

@@ -55,6 +55,7 @@ namespace BF2AutoLoader
                         if (Convert.ToBoolean((prog.GetValue("closeProgWhenStart").ToString()))) {
                             System.Environment.Exit(0);
                         }
+			prog.Close();
 		}	
 
         public static FileInfo selectBf2Exe()

@@ -79,13 +79,13 @@ namespace BF2AutoLoader
 						gameType=varsValues[i+1];
 						break;
 					case "numplayers":
-						// Convert.ToInt16 throws on text that is not a number and on values
-						// outside -32768..32767.
-						numplayers=Convert.ToInt16(varsValues[i+1]);
+						// An empty count reads as 0. Convert.ToInt16 throws on text that is not a
+						// number and on values outside -32768..32767.
+						if (varsValues[i+1]=="") numplayers=0; else numplayers=Convert.ToInt16(varsValues[i+1]);
 						break;
 
 					case "maxplayers":
-						maxplayers=Convert.ToInt16(varsValues[i+1]);
+						if (varsValues[i+1]=="") maxplayers=0; else maxplayers=Convert.ToInt16(varsValues[i+1]);
 						break;
 
 					case "password":
@@ -104,9 +104,7 @@ namespace BF2AutoLoader
 						break;
 
 					case "hostport":
-						// A port above 32767 does not fit in Int16 and throws here, even though
-						// the field is an int.
-						hostport=Convert.ToInt16(varsValues[i+1]);
+						hostport=Convert.ToInt32(varsValues[i+1]);
 						break;
 					case "bf2_dedicated":
 						if (varsValues[i+1]=="0")

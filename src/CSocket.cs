@@ -35,6 +35,7 @@ namespace BF2AutoLoader
 			try {
 				ipAddr = IPAddress.Parse(_ip);
 			} catch {
+				client_sock.Close();
 				return null;
 			} 
 			
@@ -67,6 +68,8 @@ namespace BF2AutoLoader
 				}
 			} catch {
 				return null;
+			} finally {
+				client_sock.Close();
 			}
 		}
 	}

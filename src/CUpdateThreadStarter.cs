@@ -38,12 +38,15 @@ namespace BF2AutoLoader
 				list=new ArrayList();
 				list.Add(nodeIndex); // parent node
 				// ArrayList.Add returns the index of the new item, and that index becomes the
-				// child position in the tree.
-				list.Add(serverList.Add(srv2Add)); // current childnode (children index)
+				// child position in the tree. The lock keeps the threads of one address from adding
+				// at once, and each child goes into the tree before the next one is added.
+				lock (serverList) {
+					list.Add(serverList.Add(srv2Add)); // current childnode (children index)
 
-				// Invoke marshals the tree update onto the UI thread and blocks this thread until
-				// it finishes.
-				m_form.Invoke(m_form.m_DelegateUpdateTreeViewFromThread,new object[]{list});
+					// Invoke marshals the tree update onto the UI thread and blocks this thread until
+					// it finishes.
+					m_form.Invoke(m_form.m_DelegateUpdateTreeViewFromThread,new object[]{list});
+				}
 			}
 		}
 	}

@@ -51,6 +51,7 @@ namespace BF2AutoLoader
                 if (_response.StatusCode != HttpStatusCode.OK)
                 {
                     MessageBox.Show("An error occured while contacting the server : " + _response.StatusCode, "An error occured", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    _response.Close();
                     return null;
                 }
 

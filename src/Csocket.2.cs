@@ -13,13 +13,13 @@ namespace BF2AutoLoader
 		/// </summary>
 		public static string requestServerInfos(string _ip,int _port, string _query)
 		{
-			
+			Socket Client=null;
 			try
 			{
 				IPEndPoint Server=new IPEndPoint(IPAddress.Parse(_ip),_port);
 				EndPoint Remote = (EndPoint)(Server);
 			
-				Socket Client=new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
+				Client=new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
 			
 				byte[] bsend = Encoding.ASCII.GetBytes(_query);
 				byte[] bdata = new byte[1024];
@@ -37,6 +37,11 @@ namespace BF2AutoLoader
 			catch(Exception e)
 			{
 				return null;
+			}
+			finally
+			{
+				if (Client!=null)
+					Client.Close();
 			}
 		}
 

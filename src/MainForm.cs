@@ -736,9 +736,9 @@ namespace BF2AutoLoader
 
 		/// <summary>
 		/// Reads credentials, the service address and the game path from HKCU
-		/// Software\BF2AutoLoader. With no key or no "remember" value, the user is shown as logged
-		/// out. When "remember" is false and forceLog is not set, the login state and label are
-		/// left as they were. The form stays disabled while the wait form is shown.
+		/// Software\BF2AutoLoader. With no key or no "remember" value, or when "remember" is false
+		/// and forceLog is not set, the user is shown as logged out. The form stays disabled while
+		/// the wait form is shown.
 		/// </summary>
 		private void Login(bool forceLog) {
 			this.Enabled = false;
@@ -762,6 +762,8 @@ namespace BF2AutoLoader
 							currentUserKey.SetValue("bf2Path", BF2Key.GetValue("InstallDir").ToString() + "\\bf2.exe");
 							currentUserKey.Close();
 						}
+						if (BF2Key != null)
+							BF2Key.Close();
 					}
 					this.username = BF2AutoLoaderKey.GetValue("username").ToString();
 					this.password = BF2AutoLoaderKey.GetValue("password").ToString();
@@ -817,12 +819,18 @@ namespace BF2AutoLoader
 						this.lb_logged.Text = "Not logged in";
 						updateButtonEnableState(false);
 					}
-				} 
+				} else {
+					logged = false;
+					this.lb_logged.Text = "Not logged in";
+					updateButtonEnableState(false);
+				}
 			} else {
 				logged = false;
 				this.lb_logged.Text = "Not logged in";
 				updateButtonEnableState(false);
 			}
+			if (BF2AutoLoaderKey != null)
+				BF2AutoLoaderKey.Close();
 			this.waitForm.Close();
 			this.Enabled = true;
 			this.Focus();
@@ -1000,14 +1008,17 @@ namespace BF2AutoLoader
 		}
 		
 		private void cb_autoJoin_CheckedChanged(object sender, System.EventArgs e) {
-			// Clearing the password on every toggle makes a passworded server ask for it again in
-			// the next session.
-			this.aGameInstance.ServerPassword = null;
 			if(cb_autoJoin.Checked) {
-				// Checks once right away, then on every timer tick (2000 ms).
+				// Clearing the password when auto-join starts makes a passworded server ask for it
+				// again in each session; unchecking keeps it for the launch that unchecks.
+				this.aGameInstance.ServerPassword = null;
+				// Checks once right away, then on every timer tick (2000 ms) while the box stays
+				// checked; a check that launches at once unchecks it.
 				this.AutoJoinCheck();
-				tmr_autoJoin.Enabled = true;
-				this.bt_launch.Enabled = false;
+				if(cb_autoJoin.Checked) {
+					tmr_autoJoin.Enabled = true;
+					this.bt_launch.Enabled = false;
+				}
 			} else {
 				this.tmr_autoJoin.Enabled = false;
 				this.bt_launch.Enabled = true;
@@ -1083,6 +1094,7 @@ namespace BF2AutoLoader
 				}
 				this.waitForm.Close();
 			}
+			addServerForm.Dispose();
 		}
 
 		private void bt_deleteServer_Click(object sender, System.EventArgs e) {
@@ -1195,10 +1207,21 @@ namespace BF2AutoLoader
 			myMutexThreadSync.WaitOne();
 
 			// The payload is [0] the row index given to CThreadStarter in RetrieveServers and [1]
-			// the refreshed CServer. The index stays valid only while rows and serverList entries
-			// keep the same order.
+			// the refreshed CServer. A delete or a reload can move the rows while a worker is still
+			// querying, so the row is looked up again by the server's address, and a server no
+			// longer listed is dropped.
 			int vi_position = Convert.ToInt32(server2Add[0]);
 			CServer vo_server = (CServer)server2Add[1];
+			if (vi_position >= serverList.Count || ((CServer)serverList[vi_position]).Ip != vo_server.Ip || ((CServer)serverList[vi_position]).UdpPort != vo_server.UdpPort) {
+				vi_position = -1;
+				for (int i = 0; i < serverList.Count; i++)
+					if (((CServer)serverList[i]).Ip == vo_server.Ip && ((CServer)serverList[i]).UdpPort == vo_server.UdpPort)
+						vi_position = i;
+				if (vi_position < 0) {
+					myMutexThreadSync.ReleaseMutex();
+					return;
+				}
+			}
 
 			this.serverList[vi_position] = vo_server; // update global array
 

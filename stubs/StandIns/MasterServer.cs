@@ -1,6 +1,7 @@
 // Stand-in for the master server that lists Battlefield 2 servers: on TCP 28900 it sends the
 // \basic\\secure\ greeting with a challenge, reads the validate and list requests, answers
-// \ip\<ip:port>...\final\ listing the game servers stand-in in one write, and closes.
+// \ip\<ip:port>...\final\ listing the game servers stand-in, and closes. As a long list does, the
+// answer comes in two segments, cut inside the last address's port.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -75,7 +76,11 @@ namespace StandIns
 				list.Append("\\ip\\127.0.0.1:" + (GameServers.FirstPort + i));
 			list.Append("\\final\\");
 			byte[] reply = Encoding.ASCII.GetBytes(list.ToString());
-			stream.Write(reply, 0, reply.Length);
+			int cut = list.ToString().LastIndexOf(':') + 3;
+			stream.Write(reply, 0, cut);
+			stream.Flush();
+			Thread.Sleep(300);
+			stream.Write(reply, cut, reply.Length - cut);
 		}
 
 		public void Stop()

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -215,6 +218,28 @@ namespace BF2AutoLoader.Tests
 				Click(app, "bt_refreshServer");
 				app.Until(() => List(app).Items.Count == 2 && Cell(app, 0, 0) == "Renamed Server", "the refreshed list");
 				Assert.Equal("Empty Night Server", Cell(app, 1, 0));
+
+				// A server that answers late, after a reload has put another server in its row.
+				using (UdpClient slow = new UdpClient(new IPEndPoint(IPAddress.Loopback, 29962))) {
+					Thread late = new Thread(() => {
+						IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+						slow.Receive(ref from);
+						Thread.Sleep(3000);
+						byte[] reply = Encoding.ASCII.GetBytes("\\hostname\\Slow Server\\mapname\\Wake Island\\numplayers\\1\\maxplayers\\8");
+						slow.Send(reply, reply.Length, from);
+					});
+					late.Start();
+					Stand.Call("addServerWithPort", lastUser, "127.0.0.1:29962");
+					Click(app, "bt_refreshServer");
+					app.Until(() => List(app).Items.Count == 3 && Cell(app, 2, 0) == "127.0.0.1", "the list with the late server");
+					Stand.Call("deleteServerWithPort", lastUser, "127.0.0.1", 29962);
+					Stand.Call("addServerWithPort", lastUser, Stand.Server(1));
+					Click(app, "bt_refreshServer");
+					app.Until(() => Cell(app, 2, 0) == "Private Clan Server", "the reloaded list");
+					late.Join();
+					Thread.Sleep(1000);
+					Assert.Equal("Private Clan Server", Cell(app, 2, 0));
+				}
 			}
 		}
 
@@ -284,7 +309,7 @@ namespace BF2AutoLoader.Tests
 			Stand.Reset();
 			string bf2 = Stand.GameFolder();
 			Stand.Configure(bf2, false, "");
-			using (App app = Favourites(Stand.Server(0))) {
+			using (App app = Favourites(Stand.Server(0), Stand.Server(1))) {
 				app.Until(() => Cell(app, 0, 3) == "16/16", "the answer");
 				ClickRow(app, 0);
 				app.Do(() => { app.Get<CheckBox>("cb_autoJoin").Checked = true; });
@@ -293,6 +318,21 @@ namespace BF2AutoLoader.Tests
 				Stand.SetServerKey(0, "numplayers", "15");
 				Assert.Contains("+joinServer 127.0.0.1 +port 16567", Stand.WaitForFile(Path.ChangeExtension(bf2, ".log")));
 				Assert.False(app.Do(() => app.Get<CheckBox>("cb_autoJoin").Checked));
+				File.Delete(Path.ChangeExtension(bf2, ".log"));
+
+				// A passworded server with a free slot: joined at once with the password given, and no more checks.
+				ClickRow(app, 1);
+				app.Post(() => { app.Get<CheckBox>("cb_autoJoin").Checked = true; });
+				ServerPasswordForm password = app.WaitFor<ServerPasswordForm>();
+				Thread.Sleep(2500);
+				app.Do(() => {
+					App.Field<TextBox>(password, "tb_password").Text = "secret";
+					App.Field<Button>(password, "bt_done").PerformClick();
+				});
+				Assert.EndsWith("+port 16568 +password secret" + Environment.NewLine, Stand.WaitForFile(Path.ChangeExtension(bf2, ".log")));
+				Thread.Sleep(2500);
+				Assert.False(app.Do(() => app.Get<CheckBox>("cb_autoJoin").Checked || App.Field<System.Windows.Forms.Timer>(app.Main, "tmr_autoJoin").Enabled));
+				Assert.Empty(app.OpenForms().OfType<ServerPasswordForm>());
 			}
 		}
 
@@ -304,6 +344,9 @@ namespace BF2AutoLoader.Tests
 			Assert.True(server.isFull());
 			server.fillUpClass("127.0.0.1", 1, "\\numplayers\\63");
 			Assert.False(server.isFull());
+			// The tree version's server reads a port above 32767 and an empty count, and goes on.
+			CServeur other = new CServeur("127.0.0.1", 1, "\\hostport\\40000\\numplayers\\\\maxplayers\\64\\mapname\\Wake Island", 0);
+			Assert.Equal(new object[] { 40000, 0, 64, "Wake Island" }, new object[] { other.Hostport, other.Numplayers, other.Maxplayers, other.Mapname });
 
 			Stand.Reset();
 			using (App app = new App(() => new Form())) {
