@@ -456,8 +456,12 @@ namespace BF2AutoLoader
 			// Shared with SendGreetings so the two senders never run at once. Together they stay
 			// at about one message per SLEEP_TO_NOT_FLOOD.
 			checkOnline.WaitOne();	// waiting, for not flooding
-			foreach (ListViewItem li in lv_buddyList.Items) {
-				irc.RfcPrivmsg(li.SubItems[INDEX_IRCNICK].Text, "/hereiam");
+			// The nicks are read on the form's thread, which sorts and changes the rows while this
+			// thread sleeps.
+			ArrayList nicks = new ArrayList();
+			uiContext.Send(delegate { foreach (ListViewItem li in lv_buddyList.Items) nicks.Add(li.SubItems[INDEX_IRCNICK].Text); }, null);
+			foreach (string nick in nicks) {
+				irc.RfcPrivmsg(nick, "/hereiam");
 				System.Threading.Thread.Sleep(SLEEP_TO_NOT_FLOOD);
 			}
 			checkOnline.ReleaseMutex();
@@ -493,6 +497,7 @@ namespace BF2AutoLoader
 						chatWindow.WindowState = FormWindowState.Normal;
 					}
 					chatWindow.BringToFront();
+					newChatMutex.ReleaseMutex();
 					return;
 				}
 			}
@@ -540,7 +545,7 @@ namespace BF2AutoLoader
 				if (!msgFound) {	// was not found in buddy list
 					// Accepts only nicks in the "al" plus seven digits form, so a stranger using
 					// this client still gets a chat window. Other senders are dropped.
-					if (ev.Data.Nick.Substring(0,2) == "al" && ev.Data.Nick.Length == 9 && Information.IsNumeric(ev.Data.Nick.Substring(2,7))) {
+					if (ev.Data.Nick.Length == 9 && ev.Data.Nick.Substring(0,2) == "al" && Information.IsNumeric(ev.Data.Nick.Substring(2,7))) {
 						int buddyid = int.Parse(ev.Data.Nick.Substring(2,7));
 						ChatForm chat = new ChatForm(irc, ev.Data.Nick, "AL# " + buddyid, chatWindows, FormWindowState.Minimized, "ONLINE");
 						chatWindows.Add(chat);

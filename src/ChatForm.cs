@@ -322,9 +322,9 @@ namespace BF2AutoLoader
 		/// Blink if no window focus ...
 		/// </summary>
 		public void Blink() {
-			// Blink does nothing while the form has focus; a new call restarts the three-tick
-			// sequence from zero.
-			if (this.Focused) // prefer to test it in this function, as it allows more flexibility
+			// Blink does nothing while the form or one of its controls has focus; a new call
+			// restarts the three-tick sequence from zero.
+			if (this.ContainsFocus) // prefer to test it in this function, as it allows more flexibility
 				return;
 
 			// else

@@ -158,12 +158,15 @@ namespace BF2AutoLoader.Tests
 						string[] log = { "Connecting to chat service...", "Connected, logging in...", "Logged in.", "" };
 						app.Until(() => App.Field<TextBox>(a, "tb_ircLog").Text == String.Join(Environment.NewLine, log), "the chat log");
 						Assert.False(writtenElsewhere, "The chat log was written from another thread than the form's");
-						IrcClient stranger = new IrcClient(), other = new IrcClient();
+						IrcClient stranger = new IrcClient(), other = new IrcClient(), shortNick = new IrcClient();
 						stranger.Connect(Irc, 6667);
 						other.Connect(Irc, 6667);
+						shortNick.Connect(Irc, 6667);
 						stranger.Login("al0009999", "x");
 						other.Login("randomnick", "x");
+						shortNick.Login("x", "x");
 						Thread.Sleep(1500);
+						shortNick.RfcPrivmsg("al" + solo.ToString("0000000"), "from a one-letter nick");
 						other.RfcPrivmsg("al" + solo.ToString("0000000"), "spam from elsewhere");
 						stranger.RfcPrivmsg("al" + solo.ToString("0000000"), "hi there");
 						app.Until(() => Chats(a).Length == 1, "the stranger's chat window", 10000);
@@ -173,6 +176,7 @@ namespace BF2AutoLoader.Tests
 						Assert.Contains("hi there", app.Do(() => ChatText(chat)));
 						stranger.Disconnect();
 						other.Disconnect();
+						shortNick.Disconnect();
 						app.Do(() => {
 							chat.Close();
 							a.Dispose();
