@@ -529,9 +529,15 @@ namespace BF2AutoLoader
 			aWaitForm.Show();
 			aWaitForm.Refresh();
 			// retreive all the servers listed by the master server
-			retreiveMasterServerList();
-			// close the temporary window
-			aWaitForm.Close();
+			try {
+				retreiveMasterServerList();
+			} catch (Exception) {
+				MessageBox.Show("Cannot retrieve the master server list. Please check your Internet connexion or try later.",
+					"Failed to connect to master server.", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			} finally {
+				// close the temporary window
+				aWaitForm.Close();
+			}
 			// start the lookup of the servers to be updated
 			tm_updateSomeServers.Enabled = true;
 		}
@@ -620,53 +626,55 @@ namespace BF2AutoLoader
 			Microsoft.Win32.RegistryKey prog = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\BF2AutoLoader");
 			object masterServer = prog == null ? null : prog.GetValue("masterServer");
 			tcpConnessione = new TcpClient(masterServer != null ? masterServer.ToString() : "master.gamespy.com", 28900);
-			tcpStreamLettura = tcpConnessione.GetStream();
-			byteRisposta = new byte[tcpConnessione.ReceiveBufferSize];
-			// The first read carries the master server's greeting. After trimming, its first 15
-			// characters are dropped and the rest is passed to _gsseckey as the challenge.
-			tcpStreamLettura.Read(byteRisposta, 0, tcpConnessione.ReceiveBufferSize);
-			ripetiRisposta = System.Text.Encoding.Default.GetString(byteRisposta);
-			ripetiRisposta = ripetiRisposta.Trim();
-			ripetiRisposta = ripetiRisposta.Remove(0, 15);
-			ripetiRisposta = ripetiRisposta.Trim();
-			string SecureKey = _gsseckey(ripetiRisposta, "YOUR_GAME_SECRET_KEY", 0);
+			try {
+				tcpStreamLettura = tcpConnessione.GetStream();
+				byteRisposta = new byte[tcpConnessione.ReceiveBufferSize];
+				// The first read carries the master server's greeting. After trimming, its first 15
+				// characters are dropped and the rest is passed to _gsseckey as the challenge.
+				tcpStreamLettura.Read(byteRisposta, 0, tcpConnessione.ReceiveBufferSize);
+				ripetiRisposta = System.Text.Encoding.Default.GetString(byteRisposta);
+				ripetiRisposta = ripetiRisposta.Trim();
+				ripetiRisposta = ripetiRisposta.Remove(0, 15);
+				ripetiRisposta = ripetiRisposta.Trim();
+				string SecureKey = _gsseckey(ripetiRisposta, "YOUR_GAME_SECRET_KEY", 0);
 
-			risposta = "\\gamename\\battlefield2\\location\\0\\validate\\"+SecureKey+"\\final\\";
-			byteRisposta = Encoding.ASCII.GetBytes(risposta);
-			// The validate reply is written before the list request, on the same connection.
-			tcpStreamLettura.Write(byteRisposta, 0, byteRisposta.Length);
+				risposta = "\\gamename\\battlefield2\\location\\0\\validate\\"+SecureKey+"\\final\\";
+				byteRisposta = Encoding.ASCII.GetBytes(risposta);
+				// The validate reply is written before the list request, on the same connection.
+				tcpStreamLettura.Write(byteRisposta, 0, byteRisposta.Length);
 			
-			comando = "\\list\\\\gamename\\battlefield2\\final\\";
-			byteComando = Encoding.ASCII.GetBytes(comando);
-			tcpStreamLettura.Write(byteComando, 0, byteComando.Length);
+				comando = "\\list\\\\gamename\\battlefield2\\final\\";
+				byteComando = Encoding.ASCII.GetBytes(comando);
+				tcpStreamLettura.Write(byteComando, 0, byteComando.Length);
 			
-			byteRisposta = new byte[1000000];
-			// A long list comes in several segments: reading goes on until the list's \final\ or
-			// the end of the connection.
-			int letti = 0, lettiOra;
-			while ((lettiOra = tcpStreamLettura.Read(byteRisposta, letti, byteRisposta.Length - letti)) > 0) {
-				letti += lettiOra;
-				if (letti >= 7 && Encoding.ASCII.GetString(byteRisposta, letti - 7, 7) == "\\final\\")
-					break;
-			}
-			risposta = Encoding.ASCII.GetString(byteRisposta);
-			string[] addresses = risposta.Split('\\');
-			foreach (string s in addresses)
-			{
-				if ((s != "") && (s != "ip") && (s != "final"))
+				byteRisposta = new byte[1000000];
+				// A long list comes in several segments: reading goes on until the list's \final\ or
+				// the end of the connection.
+				int letti = 0, lettiOra;
+				while ((lettiOra = tcpStreamLettura.Read(byteRisposta, letti, byteRisposta.Length - letti)) > 0) {
+					letti += lettiOra;
+					if (letti >= 7 && Encoding.ASCII.GetString(byteRisposta, letti - 7, 7) == "\\final\\")
+						break;
+				}
+				risposta = Encoding.ASCII.GetString(byteRisposta);
+				string[] addresses = risposta.Split('\\');
+				foreach (string s in addresses)
 				{
-					string[] ip_port = s.Split(':');
-					if (ip_port.Length == 2)
+					if ((s != "") && (s != "ip") && (s != "final"))
 					{
-						CServer oneMoreServer = new CServer(
-							ip_port[0], 
-							Convert.ToInt32(ip_port[1]));
-						serverList.Add(oneMoreServer);
+						string[] ip_port = s.Split(':');
+						if (ip_port.Length == 2)
+						{
+							CServer oneMoreServer = new CServer(
+								ip_port[0], 
+								Convert.ToInt32(ip_port[1]));
+							serverList.Add(oneMoreServer);
+						}
 					}
 				}
+			} finally {
+				tcpConnessione.Close();
 			}
-			
-			tcpConnessione.Close();
 		}
 
 		private void updateListView(ArrayList server2Add)

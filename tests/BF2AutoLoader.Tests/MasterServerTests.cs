@@ -108,6 +108,14 @@ namespace BF2AutoLoader.Tests
 				app.Do(() => App.Field<Button>(dialog, "bt_cancel").PerformClick());
 				app.Until(() => !dialog.Visible, "the dialog to close");
 				Assert.Equal(3, app.Do(() => app.Get<ListView>("lv_serverList").Items.Count));
+
+				// Nothing listens there: the failure is told, the wait window closes and the dialog opens empty.
+				Stand.Set("masterServer", "127.0.0.3");
+				app.Post(() => app.Get<Button>("bt_addServer").PerformClick());
+				Assert.Contains("master server list", app.Answer(DialogResult.OK));
+				dialog = app.WaitFor<AddServerForm>();
+				Assert.Empty(app.OpenForms().OfType<WaitForm>());
+				Assert.Empty(app.Do(() => Rows(dialog, "lv_serverList")));
 			}
 		}
 
