@@ -555,10 +555,10 @@ namespace BF2AutoLoader
 				isSeverAlreadyFavorite = false;
 				foreach (ListViewItem bItem in lv_serverIPtoAdd.Items)
 				{
-					// Subitems 1 and 6 are INDEX_IP and INDEX_UDPPORT. A server counts as already
-					// listed only when both its address and its query port match.
-					if ((aItem.SubItems[1].Text == bItem.SubItems[1].Text) &&
-						(aItem.SubItems[6].Text == bItem.SubItems[6].Text))
+					// A server counts as already listed only when both its address and its query
+					// port match.
+					if ((aItem.SubItems[INDEX_IP].Text == bItem.SubItems[INDEX_IP].Text) &&
+						(aItem.SubItems[INDEX_UDPPORT].Text == bItem.SubItems[INDEX_UDPPORT].Text))
 					{
 						isSeverAlreadyFavorite = true;
 					}

@@ -89,7 +89,7 @@ namespace BF2AutoLoader
 			irc.OnNickNameAlreadyInUse	+= new IrcEventHandler(this.OnNickNameAlreadyInUse);
 
 			// refresh list & process by name 
-			ColumnClickEventArgs e = new ColumnClickEventArgs(1);
+			ColumnClickEventArgs e = new ColumnClickEventArgs(INDEX_STATUS);
 			lv_buddyList_ColumnClick(null, e);
 			RefreshBuddiesList();
 
@@ -593,15 +593,14 @@ namespace BF2AutoLoader
 				MessageBox.Show("You must select a buddy to remove", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
 			}
-			if (MessageBox.Show("Delete " + lv_buddyList.SelectedItems[0].SubItems[0].Text + " from your buddies list?", "Confirm delete",
+			if (MessageBox.Show("Delete " + lv_buddyList.SelectedItems[0].SubItems[INDEX_NAME].Text + " from your buddies list?", "Confirm delete",
 						MessageBoxButtons.YesNo,
 						MessageBoxIcon.Question) == DialogResult.Yes)
 			{
 				CWebWrapper myWeb = new CWebWrapper();
 				ArrayList myParam = new ArrayList();
 				myParam.Add(userID);
-				// Sub-item 4 is INDEX_BUDDYID.
-				myParam.Add(lv_buddyList.SelectedItems[0].SubItems[4].Text);
+				myParam.Add(lv_buddyList.SelectedItems[0].SubItems[INDEX_BUDDYID].Text);
 				ArrayList result = myWeb.Request(url, "removeBuddy", myParam);
 				// A null reply is taken as failure, and the row is kept.
 				if (result != null) {
@@ -614,7 +613,7 @@ namespace BF2AutoLoader
 		{
 			ColumnSorter cs;
 			// Status sorts descending and every other column ascending.
-			if (e.Column == 1) {
+			if (e.Column == INDEX_STATUS) {
 				cs = new ColumnSorter(e.Column, "textDESC");
 			} else {
 				cs = new ColumnSorter(e.Column, "text");
