@@ -751,7 +751,7 @@ namespace BF2AutoLoader
 						break;
 					}
 					string ip = ((CServer)serverList[i]).Ip;
-					int port = Convert.ToInt32(((CServer)serverList[i]).UdpPort);
+					int port = ((CServer)serverList[i]).UdpPort;
 					CThreadStarter aThreadStarter = 
 						new CThreadStarter(ip, port, i, this);
 					new System.Threading.Thread(
@@ -764,7 +764,7 @@ namespace BF2AutoLoader
 			}
 			catch
 			{
-				// Any failure, such as a bad port value, stops the whole background lookup.
+				// Any failure stops the whole background lookup.
 				tm_updateSomeServers.Enabled = false;
 			}
 		}

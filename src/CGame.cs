@@ -64,8 +64,7 @@ namespace BF2AutoLoader
 			fileBrowse = new System.Windows.Forms.OpenFileDialog ();
 			fileBrowse.Filter ="Battlefield2 executable (bf2.exe)|bf2.exe";
 			if(fileBrowse.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-				FileInfo _bf2Path = new FileInfo(fileBrowse.FileName);
-				return _bf2Path;
+				return new FileInfo(fileBrowse.FileName);
 			} else
 				return null;
 		}

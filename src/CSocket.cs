@@ -59,10 +59,9 @@ namespace BF2AutoLoader
 					char[] chars = new char[rcvBytes];
 					System.Text.Decoder d = System.Text.Encoding.UTF8.GetDecoder();
 					
-					int charLen = d.GetChars(rcvBuffer, 0, rcvBytes, chars, 0);
-					System.String serverInfos = new System.String(chars);
+					d.GetChars(rcvBuffer, 0, rcvBytes, chars, 0);
 									
-					return serverInfos;
+					return new System.String(chars);
 				} else {
 					return null;
 				}

@@ -53,10 +53,10 @@ namespace BF2AutoLoader
 				{
 					if(this.form2SendResult.GetType().Name == "AddServerForm") {
 						AddServerForm _formAddServer = (AddServerForm) this.form2SendResult;
-						_formAddServer.Invoke(((AddServerForm)this.form2SendResult).m_DelegateUpdateListViewFromThread, new object[] {_asyncMessage});
+						_formAddServer.Invoke(_formAddServer.m_DelegateUpdateListViewFromThread, new object[] {_asyncMessage});
 					} else {
 						MainForm _formMain = (MainForm) this.form2SendResult;
-						_formMain.Invoke(((MainForm)this.form2SendResult).m_DelegateUpdateListViewFromThread, new object[] {_asyncMessage});
+						_formMain.Invoke(_formMain.m_DelegateUpdateListViewFromThread, new object[] {_asyncMessage});
 					}
 					
 				}

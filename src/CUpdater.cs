@@ -135,7 +135,6 @@ namespace BF2AutoLoader
 			try {
 				RegistryKey prog = Registry.CurrentUser.OpenSubKey("Software\\BF2AutoLoader");
 				CWebWrapper req = new CWebWrapper();
-				ArrayList args = new ArrayList();
 				string serverURL = prog.GetValue("serverURL").ToString();
 				prog.Close();
 				ArrayList reply = req.Request(serverURL, "retreiveLastVersion", null);
