@@ -16,7 +16,7 @@ namespace BF2AutoLoader
 		private ColumnHeader columnHeader2;
 		private ColumnHeader columnHeader3;
 		private System.Windows.Forms.Button bt_hide;
-		private System.Windows.Forms.Button bd_addBuddy;
+		private System.Windows.Forms.Button bt_addBuddy;
 		private System.Windows.Forms.Button bt_deleteBuddy;
 		private System.Windows.Forms.ListView lv_buddyList;
 		private System.Windows.Forms.Timer tm_chatBox;
@@ -143,7 +143,7 @@ namespace BF2AutoLoader
 			this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
 			this.columnHeader3 = new System.Windows.Forms.ColumnHeader();
 			this.bt_hide = new System.Windows.Forms.Button();
-			this.bd_addBuddy = new System.Windows.Forms.Button();
+			this.bt_addBuddy = new System.Windows.Forms.Button();
 			this.bt_deleteBuddy = new System.Windows.Forms.Button();
 			this.tm_chatBox = new System.Windows.Forms.Timer(this.components);
 			this.tb_ircLog = new System.Windows.Forms.TextBox();
@@ -191,14 +191,14 @@ namespace BF2AutoLoader
 			this.bt_hide.Text = "Close";
 			this.bt_hide.Click += new System.EventHandler(this.bt_hide_Click);
 			// 
-			// bd_addBuddy
+			// bt_addBuddy
 			// 
-			this.bd_addBuddy.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-			this.bd_addBuddy.Location = new System.Drawing.Point(8, 448);
-			this.bd_addBuddy.Name = "bd_addBuddy";
-			this.bd_addBuddy.TabIndex = 2;
-			this.bd_addBuddy.Text = "Add buddy";
-			this.bd_addBuddy.Click += new System.EventHandler(this.bd_addBuddy_Click);
+			this.bt_addBuddy.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+			this.bt_addBuddy.Location = new System.Drawing.Point(8, 448);
+			this.bt_addBuddy.Name = "bt_addBuddy";
+			this.bt_addBuddy.TabIndex = 2;
+			this.bt_addBuddy.Text = "Add buddy";
+			this.bt_addBuddy.Click += new System.EventHandler(this.bt_addBuddy_Click);
 			// 
 			// bt_deleteBuddy
 			// 
@@ -236,7 +236,7 @@ namespace BF2AutoLoader
 			this.ControlBox = false;
 			this.Controls.Add(this.tb_ircLog);
 			this.Controls.Add(this.bt_deleteBuddy);
-			this.Controls.Add(this.bd_addBuddy);
+			this.Controls.Add(this.bt_addBuddy);
 			this.Controls.Add(this.bt_hide);
 			this.Controls.Add(this.lv_buddyList);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
@@ -557,7 +557,7 @@ namespace BF2AutoLoader
 			newChatMutex.ReleaseMutex();
 		}
 
-		private void bd_addBuddy_Click(object sender, System.EventArgs e)
+		private void bt_addBuddy_Click(object sender, System.EventArgs e)
 		{
 			AddBuddyForm abf = new AddBuddyForm(userID, url);
 			if (abf.ShowDialog(this) == DialogResult.OK) {

@@ -73,7 +73,7 @@ namespace BF2AutoLoader
 			this.bt_done.Size = new System.Drawing.Size(36, 23);
 			this.bt_done.TabIndex = 4;
 			this.bt_done.Text = "&OK";
-			this.bt_done.Click += new System.EventHandler(this.bt_login_Click);
+			this.bt_done.Click += new System.EventHandler(this.bt_done_Click);
 			// 
 			// ServerPasswordForm
 			// 
@@ -94,7 +94,7 @@ namespace BF2AutoLoader
 		}
 		#endregion
 
-		private void bt_login_Click(object sender, System.EventArgs e)
+		private void bt_done_Click(object sender, System.EventArgs e)
 		{
 			this.DialogResult = DialogResult.OK;
 		}

@@ -74,7 +74,7 @@ namespace BF2AutoLoader.Tests
 					app.Do(() => { b = new BuddiesListForm(bob, Irc, 6667, Stand.Url); b.Show(); });
 					app.Until(() => Status(a, bobName) == "ONLINE" && Status(b, aliceName) == "ONLINE", "both to be ONLINE", 30000);
 
-					app.Post(() => App.Field<Button>(a, "bd_addBuddy").PerformClick());
+					app.Post(() => App.Field<Button>(a, "bt_addBuddy").PerformClick());
 					AddBuddyForm add = app.WaitFor<AddBuddyForm>();
 					app.Do(() => {
 						add.tb_alid.Text = carol.ToString();
