@@ -14,7 +14,7 @@ using System.Drawing.Imaging;
 namespace BF2AutoLoader
 {
 	/// <summary>
-	/// Classe de la fentre de tchat relative  un team mate
+	/// Classe de la fenêtre de tchat relative à un team mate
 	/// </summary>
 	public class ChatForm : System.Windows.Forms.Form
 	{
@@ -52,7 +52,7 @@ namespace BF2AutoLoader
 		#region constructeur_de_la_fenetre_chat
 
 		/// <summary>
-		/// Constructeur de la fentre de tchat
+		/// Constructeur de la fenêtre de tchat
 		/// </summary>
 		/// <param name="_irc">Instance of Irc object (used for chatting function)</param>
 		/// <param name="_buddyIrcNick">Team mate's IRC nick</param>
@@ -210,7 +210,7 @@ namespace BF2AutoLoader
 		/// </summary>
 		private void bt_send_Click(object sender, System.EventArgs e)
 		{
-			// temporisation : en cas de spam, on empche d'envoyer
+			// temporisation : en cas de spam, on empêche d'envoyer
 			if (this.lastMessageTime > DateTime.Now.Subtract(new TimeSpan(0, 0, 0, 0, 750))) {
 				// A rejected send keeps the typed text in the box, so the user can press Send
 				// again once 750 ms have passed.
@@ -224,7 +224,7 @@ namespace BF2AutoLoader
 				// nothing and leaves the timestamp as it was.
 				this.lastMessageTime = DateTime.Now;
 
-				#region affichage de ce qui a t crit - msg ou commande -
+				#region affichage de ce qui a été écrit - msg ou commande -
 				// Any status other than "ONLINE" or "OFFLINE" still sends the message but writes
 				// nothing to the history.
 				switch(this.buddyStatus) {

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace BF2AutoLoader
 {
 	/// <summary>
-	/// Fentre pour ajouter un contact
+	/// Fenêtre pour ajouter un contact
 	/// </summary>
 	public class SelectBuddy : System.Windows.Forms.Form
 	{
@@ -19,7 +19,7 @@ namespace BF2AutoLoader
 		private System.ComponentModel.Container components = null;
 
 		/// <summary>
-		/// Constructeur de la fentre SelectBuddy
+		/// Constructeur de la fenêtre SelectBuddy
 		/// </summary>
 		/// <param name="_buddyList">Team mates' BF2 in-game nick list</param>
 		public SelectBuddy(ArrayList _buddyList, string _textToFirstButton)
