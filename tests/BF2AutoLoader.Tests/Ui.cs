@@ -141,7 +141,8 @@ namespace BF2AutoLoader.Tests
 		public static string WaitForFile(string path, int ms = 15000)
 		{
 			for (int waited = 0; waited < ms; waited += 100) {
-				if (File.Exists(path))
+				// The recorder creates the log before it writes to it.
+				if (File.Exists(path) && new FileInfo(path).Length > 0)
 					return File.ReadAllText(path);
 				Thread.Sleep(100);
 			}
